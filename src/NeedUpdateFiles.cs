@@ -141,7 +141,7 @@ namespace LiveUpdate
             {
                 var sf = suc.UpdateFiles.Find(delegate(ServerUpdateConfig.UpdateFile f)
                 {
-                    return f.Path == lf.Path && f.LastVersion == lf.LastVersion;
+                    return f.Path == lf.Path;
                 });
                 File nf = new File();
                 if (sf == null)
@@ -158,8 +158,6 @@ namespace LiveUpdate
             {
                 sb.Append("<FileToUpdate path=\"" + System.Security.SecurityElement.Escape(f.Path) + "\" lastVersion=\"" + f.LastVersion + "\" needRestart=\"" + f.NeedRestart + "\" url=\"" + System.Security.SecurityElement.Escape(f.Url) + "\" size=\"" + f.Size + "\"></FileToUpdate>");
             }
-            sb.Append("</def>");
-            sb.Append("<def>");
             foreach (File f in DelFiles)
             {
                 sb.Append("<FileToDel path=\"" + System.Security.SecurityElement.Escape(f.Path) + "\" lastVersion=\"" + f.LastVersion + "\" needRestart=\"" + f.NeedRestart + "\" url=\"" + System.Security.SecurityElement.Escape(f.Url) + "\" size=\"" + f.Size + "\"></FileToDel>");
@@ -191,7 +189,7 @@ namespace LiveUpdate
             {
                 foreach (File f in CoverFiles)
                 {
-                    if (!IsUnderRoot(Tool.MainRootPath, f.Path) || !IsUnderRoot(Tool.RootPath + @"xml\", f.Path))
+                    if (!IsUnderRoot(Tool.MainRootPath, f.Path) || !IsUnderRoot(Tool.RootPath + @"/DownloadFiles", f.Path))
                     {
                         continue;
                     }
@@ -205,7 +203,7 @@ namespace LiveUpdate
                     {
                         System.IO.File.Delete(Tool.MainRootPath + f.Path);
                     }
-                    System.IO.File.Move(Tool.RootPath  + @"xml\" + f.Path, Tool.MainRootPath + f.Path);
+                    System.IO.File.Move(Tool.RootPath  + @"/DownloadFiles" + f.Path, Tool.MainRootPath + f.Path);
                     var up = uc.LocalFileList.Find(ff => ff.Path == f.Path);
                     if (up != null)
                     {
@@ -221,11 +219,11 @@ namespace LiveUpdate
                 }
                 foreach (File f in DelFiles)
                 {
-                    if (!IsUnderRoot(Tool.RootPath, f.Path))
+                    if (!IsUnderRoot(Tool.MainRootPath, f.Path))
                     {
                         continue;
                     }
-                    System.IO.File.Delete(Tool.RootPath  + f.Path);
+                    System.IO.File.Delete(Tool.MainRootPath  + f.Path);
                     var up = uc.LocalFileList.Find(ff => ff.Path == f.Path);
                     if (up != null)
                     {
@@ -243,9 +241,9 @@ namespace LiveUpdate
             }
             uc.NeedReleaseFile = false;
             LocalUpdateConfig.Save(uc);
-            if (Directory.Exists(Tool.RootPath  + @"xml\"))
+            if (Directory.Exists(Tool.RootPath  + @"/DownloadFiles"))
             {
-                Directory.Delete(Tool.RootPath  + @"xml\", true);
+                Directory.Delete(Tool.RootPath  + @"/DownloadFiles", true);
             }
             return true;
         }

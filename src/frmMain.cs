@@ -62,7 +62,7 @@ namespace LiveUpdate
             DownloadFiles df = new DownloadFiles();
             df.UpdateProEvent += new DownloadFiles.UpdateProDelegate(UpdatePro);
             df.FinishDownloadEvent += new DownloadFiles.FinishDownloadDelegate(UpdateConfirm);
-            Thread th = new Thread(df.Go);
+            th = new Thread(df.Go);
             th.Start();
             // While this is true, closing the form asks for confirmation. UpdateConfirm clears it.
             isUpdate = true;
@@ -77,8 +77,8 @@ namespace LiveUpdate
             string msg = "";
             if (sfc.NeedUpdate(out msg))
             {
-                btnUpdate.Invoke(new EventHandler(ChangeBtnUpdate), true);
-                lblInfo.Invoke(new EventHandler(ChangelblInfo), "检测完成，发现新版本，点击更新获取最新版本");
+                btnUpdate.Invoke(new EventHandler(ChangeBtnUpdate), true, EventArgs.Empty);
+                lblInfo.Invoke(new EventHandler(ChangelblInfo), "检测完成，发现新版本，点击更新获取最新版本", EventArgs.Empty);
 
             }
             else
@@ -87,7 +87,7 @@ namespace LiveUpdate
                 // shown as given.
                 if (msg == "")
                     msg = "检测完成，您的版本已经是最新的";
-                lblInfo.Invoke(new EventHandler(ChangelblInfo), msg);
+                lblInfo.Invoke(new EventHandler(ChangelblInfo), msg, EventArgs.Empty);
             }
         }
         private void ChangeBtnUpdate(object o, EventArgs e)
@@ -104,7 +104,7 @@ namespace LiveUpdate
         {
             if (prob1.InvokeRequired)
             {
-                prob1.Invoke(new EventHandler(UpdatePro), o);
+                prob1.Invoke(new EventHandler(UpdatePro), o, EventArgs.Empty);
                 return;
             }
 
@@ -120,7 +120,7 @@ namespace LiveUpdate
         {
             if (this.lblPercent.InvokeRequired)
             {
-                this.lblPercent.Invoke(new EventHandler(UpdatePro),o);
+                this.lblPercent.Invoke(new EventHandler(UpdatePro),o, EventArgs.Empty);
                 return;
             }
             this.lblPercent.Text = o.ToString() + "%";
@@ -154,8 +154,8 @@ namespace LiveUpdate
 
                 if (th != null)
                 {
-                    // th holds only the version-check thread. The download thread started in
-                    // btnUpdate_Click is not aborted here.
+                    // th holds the download thread once btnUpdate_Click has started it, else the
+                    // version-check thread.
                     th.Abort();
                 }
             }
