@@ -60,7 +60,7 @@ namespace LiveUpdate.Tests
                     Directory.Delete(Dir + d, true);
                 File.Delete(Dir + d);
             }
-            Write("main/", "");
+            Directory.CreateDirectory(Dir + "main");
             Write("root/Config/LiveUpdateConfig.xml", "<LiveUpdate><AutoEnable>True</AutoEnable><ServerUrl>" + Url + "AutoUpdaterList.xml</ServerUrl><NeedReleaseFile>" + needReleaseFile + "</NeedReleaseFile><LocalFileList>" + localFiles + "</LocalFileList></LiveUpdate>");
             if (serverFiles != null)
                 Write("server/AutoUpdaterList.xml", "<AutoUpdaterList>" + serverFiles + "</AutoUpdaterList>");
@@ -82,8 +82,7 @@ namespace LiveUpdate.Tests
         public static void Write(string path, string content)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Dir + path));
-            if (!path.EndsWith("/"))
-                File.WriteAllText(Dir + path, content);
+            File.WriteAllText(Dir + path, content);
         }
 
         public static string Read(string path)
