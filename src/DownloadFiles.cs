@@ -30,6 +30,7 @@ namespace LiveUpdate
         {
             NeedUpdateFiles nuf = new NeedUpdateFiles();
             nuf.Load();
+            nuf.CoverFiles.RemoveAll(f => !NeedUpdateFiles.IsUnderRoot(Tool.RootPath + @"/DownloadFiles", f.Path));
             if (nuf.CoverFiles.Count > 0)
             {
                 needUpdateCount = nuf.CoverFiles.Count;
@@ -66,6 +67,11 @@ namespace LiveUpdate
         }
         private void OnDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                mre.Set();
+                return;
+            }
             updateedCount++;
             NeedUpdateFiles.File nuff = (NeedUpdateFiles.File)e.UserState;
             if (File.Exists(Tool.RootPath+@"/DownloadFiles" + nuff.Path))

@@ -115,21 +115,23 @@ namespace LiveUpdate
             sb.Append("<?xml version=\"1.0\" encoding=\"utf-8\" ?> \r\n");
             sb.Append("<LiveUpdate>\r\n");
             sb.Append("       <AutoEnable>" + config.AutoEnable + "</AutoEnable>\r\n");
-            sb.Append("       <ServerUrl>" + config.ServerUrl + "</ServerUrl> \r\n");
+            sb.Append("       <ServerUrl>" + System.Security.SecurityElement.Escape(config.ServerUrl) + "</ServerUrl> \r\n");
             sb.Append("       <NeedReleaseFile>" + config.NeedReleaseFile + "</NeedReleaseFile>\r\n");
 
             sb.Append(" 	<LocalFileList>\r\n");
             foreach (LocalFile lf in config.LocalFileList)
             {
-               sb.Append("		        <LocalFile Path=\"" + lf.Path + "\"  LastVersion=\"" + lf.LastVersion + "\" />\r\n");
+               sb.Append("		        <LocalFile Path=\"" + System.Security.SecurityElement.Escape(lf.Path) + "\"  LastVersion=\"" + System.Security.SecurityElement.Escape(lf.LastVersion) + "\" />\r\n");
             }
             sb.Append("	</LocalFileList>\r\n");
             sb.Append("</LiveUpdate> ");
 
-            FileStream fs = new FileStream(config.configFile, FileMode.Create, FileAccess.Write);
-            StreamWriter sw = new StreamWriter(fs);
-            sw.Write(sb.ToString());
-            sw.Close();
+            using (FileStream fs = new FileStream(config.configFile, FileMode.Create, FileAccess.Write))
+            {
+                StreamWriter sw = new StreamWriter(fs);
+                sw.Write(sb.ToString());
+                sw.Close();
+            }
             return true;
         }
 

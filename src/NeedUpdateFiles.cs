@@ -47,7 +47,7 @@ namespace LiveUpdate
                 set { url = value; }
             }
         }
-        private List<File> coverFiles;
+        private List<File> coverFiles = new List<File>();
         /// <summary>
         /// 需要覆盖的文件
         /// </summary>
@@ -56,7 +56,7 @@ namespace LiveUpdate
             get { return coverFiles; }
             set { coverFiles = value; }
         }
-        private List<File> delFiles;
+        private List<File> delFiles = new List<File>();
         /// <summary>
         /// 需要删除的文件
         /// </summary>
@@ -156,11 +156,11 @@ namespace LiveUpdate
 
             foreach (File f in CoverFiles)
             {
-                sb.Append("<FileToUpdate path=\"" + System.Security.SecurityElement.Escape(f.Path) + "\" lastVersion=\"" + f.LastVersion + "\" needRestart=\"" + f.NeedRestart + "\" url=\"" + System.Security.SecurityElement.Escape(f.Url) + "\" size=\"" + f.Size + "\"></FileToUpdate>");
+                sb.Append("<FileToUpdate path=\"" + System.Security.SecurityElement.Escape(f.Path) + "\" lastVersion=\"" + System.Security.SecurityElement.Escape(f.LastVersion) + "\" needRestart=\"" + f.NeedRestart + "\" url=\"" + System.Security.SecurityElement.Escape(f.Url) + "\" size=\"" + f.Size + "\"></FileToUpdate>");
             }
             foreach (File f in DelFiles)
             {
-                sb.Append("<FileToDel path=\"" + System.Security.SecurityElement.Escape(f.Path) + "\" lastVersion=\"" + f.LastVersion + "\" needRestart=\"" + f.NeedRestart + "\" url=\"" + System.Security.SecurityElement.Escape(f.Url) + "\" size=\"" + f.Size + "\"></FileToDel>");
+                sb.Append("<FileToDel path=\"" + System.Security.SecurityElement.Escape(f.Path) + "\" lastVersion=\"" + System.Security.SecurityElement.Escape(f.LastVersion) + "\" needRestart=\"" + f.NeedRestart + "\" url=\"" + System.Security.SecurityElement.Escape(f.Url) + "\" size=\"" + f.Size + "\"></FileToDel>");
             }
             sb.Append("</def>");
 
@@ -189,7 +189,7 @@ namespace LiveUpdate
             {
                 foreach (File f in CoverFiles)
                 {
-                    if (!IsUnderRoot(Tool.MainRootPath, f.Path) || !IsUnderRoot(Tool.RootPath + @"/DownloadFiles", f.Path))
+                    if (!IsUnderRoot(Tool.MainRootPath, f.Path) || !IsUnderRoot(Tool.RootPath + @"/DownloadFiles", f.Path) || !System.IO.File.Exists(Tool.RootPath + @"/DownloadFiles" + f.Path))
                     {
                         continue;
                     }
@@ -236,8 +236,9 @@ namespace LiveUpdate
                 delCount++;
                 if (delCount < 10)
                 {
-                    ReleaseFile();
+                    return ReleaseFile();
                 }
+                return false;
             }
             uc.NeedReleaseFile = false;
             LocalUpdateConfig.Save(uc);
@@ -248,7 +249,7 @@ namespace LiveUpdate
             return true;
         }
 
-        private static bool IsUnderRoot(string root, string relativePath)
+        internal static bool IsUnderRoot(string root, string relativePath)
         {
             string rootFull = System.IO.Path.GetFullPath(string.IsNullOrEmpty(root) ? "." : root);
             if (!rootFull.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))

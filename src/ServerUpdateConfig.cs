@@ -88,6 +88,10 @@ namespace LiveUpdate
                 {
                     err = "服务器连接失败！";
                 }
+                else
+                {
+                    err = ex.Message;
+                }
                 return false;
             }
 

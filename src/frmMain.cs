@@ -32,6 +32,7 @@ namespace LiveUpdate
                 foreach (var item in ps)
                 {
                     item.Kill();
+                    item.WaitForExit();
                 }
                 // The start button and the success text appear only when ReleaseFile returns true.
                 // On false, pan3 stays visible with neither.
@@ -128,6 +129,11 @@ namespace LiveUpdate
 
         private void UpdateConfirm()
         {
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new DownloadFiles.FinishDownloadDelegate(UpdateConfirm));
+                return;
+            }
             //下载完确认通知
             isUpdate = false;
 
@@ -172,6 +178,7 @@ namespace LiveUpdate
             foreach (var item in ps)
             {
                 item.Kill();
+                item.WaitForExit();
             }
             Process.Start(Tool.MainRootPath + "NativeServices.exe");
             this.Close();

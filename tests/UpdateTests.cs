@@ -61,7 +61,54 @@ namespace LiveUpdate.Tests
             Assert.Equal("/bin/a.dll 2", Env.Read("root/DownloadFiles/bin/a.dll"));
             Assert.Equal("/b.txt 2", Env.Read("root/DownloadFiles/b.txt"));
             Assert.Equal(1, finished);
-            Env.WaitFor(() => { lock (progress) return progress.Contains(100); });
+            // Progress and completion events race on the thread pool, so the last report may pass 100.
+            Env.WaitFor(() => { lock (progress) return progress.Exists(p => p >= 100); });
+        }
+
+        [Fact]
+        public void DownloadOfAnUnreadableListOrAFileTheServerLacksFinishesNothing()
+        {
+            Env.Reset(false, "", null);
+            Env.Write("root/NeedUpdateFiles.xml", "<def>");
+            new DownloadFiles().Go();
+
+            Env.Reset(false, "", Env.Listed("/c.dll", "2").Replace("files/c.dll", "files/none.dll"));
+            string msg;
+            Assert.True(new ServerUpdateConfig().NeedUpdate(out msg));
+            DownloadFiles df = new DownloadFiles();
+            int finished = 0;
+            df.UpdateProEvent += (o, e) => { };
+            df.FinishDownloadEvent += () => finished++;
+
+            df.Go();
+
+            Assert.Equal(0, finished);
+            Assert.Null(Env.Read("root/DownloadFiles/c.dll"));
+        }
+
+        [Fact]
+        public void DownloadFromTheWindowAsksToRestartOnItsThread()
+        {
+            Env.Reset(false, "", Env.Listed("/bin/a.dll", "2"));
+            frmMain form = Env.Open();
+            try
+            {
+                Env.WaitFor(() => Env.OnUi(form, () => Env.Find(form, "btnUpdate").Enabled));
+                form.Invoke(new Action(((Button)Env.Find(form, "btnUpdate")).PerformClick));
+                Form dialog = null;
+                Env.WaitFor(() => (dialog = Env.OnUi(form, () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form))) != null);
+
+                Assert.False(Env.OnUi(form, () => dialog.InvokeRequired));
+                Assert.Equal("100%", Env.OnUi(form, () => Env.Find(form, "lblPercent").Text));
+                dialog.Invoke(new Action(() => dialog.DialogResult = DialogResult.Cancel));
+                Env.WaitFor(() => dialog.IsDisposed || !Env.OnUi(form, () => dialog.Visible));
+            }
+            finally
+            {
+                Env.Close(form);
+            }
+            Assert.Equal("/bin/a.dll 2", Env.Read("root/DownloadFiles/bin/a.dll"));
+            Assert.False(LocalUpdateConfig.GetInstance().NeedReleaseFile);
         }
 
         [Fact]
@@ -93,6 +140,31 @@ namespace LiveUpdate.Tests
             LocalUpdateConfig config = LocalUpdateConfig.GetInstance();
             Assert.False(config.NeedReleaseFile);
             Assert.Equal(new[] { "/bin/a.dll:2" }, config.LocalFileList.Select(f => f.Path + ":" + f.LastVersion));
+        }
+
+        [Fact]
+        public void ReleaseThatKeepsFailingKeepsWhatIsLeftForTheNextStart()
+        {
+            Env.Reset(true, "", null);
+            Env.Write("root/DownloadFiles/a.dll", "new");
+            Env.Write("root/DownloadFiles/b.dll", "new");
+            Directory.CreateDirectory(Env.Dir + "main/b.dll");
+            Env.Write("root/NeedUpdateFiles.xml", "<def><FileToUpdate path=\"/a.dll\" lastVersion=\"2\" needRestart=\"False\" url=\"\" size=\"3\" />"
+                + "<FileToUpdate path=\"/b.dll\" lastVersion=\"2\" needRestart=\"False\" url=\"\" size=\"3\" /></def>");
+
+            frmMain form = Env.Open();
+            try
+            {
+                Assert.Equal("", Env.OnUi(form, () => Env.Find(form, "lblInfo2").Text));
+                Assert.False(Env.OnUi(form, () => Env.Find(form, "btnStartMain").Visible));
+            }
+            finally
+            {
+                Env.Close(form);
+            }
+            Assert.Equal("new", Env.Read("main/a.dll"));
+            Assert.Equal("new", Env.Read("root/DownloadFiles/b.dll"));
+            Assert.True(LocalUpdateConfig.GetInstance().NeedReleaseFile);
         }
 
         [Fact]
