@@ -44,7 +44,9 @@ namespace LiveUpdate
             }
             else
             {//开始进行更新
-                // The server check runs off the UI thread. It reports back only through Invoke.
+                // The server check runs off the UI thread. It reports back only through Invoke,
+                // which needs the window's handle, so that is created first.
+                this.CreateHandle();
                 th = new Thread(CheckLastVersion);
                 th.Start();
             }

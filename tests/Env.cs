@@ -98,6 +98,8 @@ namespace LiveUpdate.Tests
             Thread t = new Thread(() =>
             {
                 form = new frmMain();
+                // A slow start: the server's answer comes before Application.Run shows the window.
+                Thread.Sleep(300);
                 form.Shown += (s, e) => shown.Set();
                 Application.Run(form);
             });
