@@ -20,7 +20,7 @@ namespace LiveUpdate
         private long totalSize = 0;
         private long downloadedSize = 0;
         private int needUpdateCount = 0;
-        private int updateedCount = 0;
+        private int updatedCount = 0;
 
         LocalUpdateConfig config = LocalUpdateConfig.GetInstance();
         public DownloadFiles()
@@ -72,7 +72,7 @@ namespace LiveUpdate
                 mre.Set();
                 return;
             }
-            updateedCount++;
+            updatedCount++;
             NeedUpdateFiles.File nuff = (NeedUpdateFiles.File)e.UserState;
             if (File.Exists(Tool.RootPath+@"/DownloadFiles" + nuff.Path))
             {
@@ -80,7 +80,7 @@ namespace LiveUpdate
             }
             File.Move(Tool.RootPath+@"/DownloadFiles" + nuff.Path + ".cache", Tool.RootPath+@"/DownloadFiles" + nuff.Path);
             downloadedSize = downloadedSize + nuff.Size;
-            if (updateedCount == needUpdateCount)
+            if (updatedCount == needUpdateCount)
             {
                 FinishDownloadEvent();
             }

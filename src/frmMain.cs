@@ -113,11 +113,11 @@ namespace LiveUpdate
 
             // ProgressBar.Value throws above Maximum (100 by default), so a report of 104 is shown
             // as 100.
-            int vlue = (int)o;
-            if (vlue > 100)
-                vlue = 100;
-            this.prob1.Value = vlue;
-            UpdatelblPercent(vlue, null);
+            int value = (int)o;
+            if (value > 100)
+                value = 100;
+            this.prob1.Value = value;
+            UpdatelblPercent(value, null);
         }
         private void UpdatelblPercent(object o, EventArgs e)
         {
