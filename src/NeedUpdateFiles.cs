@@ -77,8 +77,8 @@ namespace LiveUpdate
             {
                 XmlDocument xml = new XmlDocument();
                 xml.Load(configFile);
-                XmlElement nextKey = xml.DocumentElement;
-                XmlNodeList list = nextKey.SelectNodes("FileToUpdate");
+                XmlElement root = xml.DocumentElement;
+                XmlNodeList list = root.SelectNodes("FileToUpdate");
                 this.CoverFiles = new List<File>();
                 foreach (XmlNode item in list)
                 {
@@ -91,7 +91,7 @@ namespace LiveUpdate
                     this.CoverFiles.Add(f);
                 }
                 this.DelFiles = new List<File>();
-                list = nextKey.SelectNodes("FileToDel");
+                list = root.SelectNodes("FileToDel");
                 foreach (XmlNode item in list)
                 {
                     File f = new File();

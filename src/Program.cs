@@ -13,7 +13,7 @@ namespace LiveUpdate
         private static extern bool ShowWindowAsync(IntPtr hWnd, int cmdShow);
 
         // Win32 Constants
-        private const int WS_SHOWNORMAL = 1;
+        private const int SW_SHOWNORMAL = 1;
 
         /// <summary>
         /// 应用程序的主入口点。
@@ -59,7 +59,7 @@ namespace LiveUpdate
         // Handle running instance of application
         public static void HandleRunningInstance(Process instance)
         {
-            ShowWindowAsync(instance.MainWindowHandle, WS_SHOWNORMAL);
+            ShowWindowAsync(instance.MainWindowHandle, SW_SHOWNORMAL);
             SetForegroundWindow(instance.MainWindowHandle);
         }
     }
