@@ -13,7 +13,7 @@ namespace LiveUpdate
         {
             configFile = Tool.RootPath + @"NeedUpdateFiles.xml";
         }
-        private int delCount = 0;
+        private int retryCount = 0;
         public class File
         {
             private string path;
@@ -233,8 +233,8 @@ namespace LiveUpdate
             }
             catch
             {
-                delCount++;
-                if (delCount < 10)
+                retryCount++;
+                if (retryCount < 10)
                 {
                     return ReleaseFile();
                 }
