@@ -55,7 +55,6 @@ namespace LiveUpdate
                     wc.DownloadFileAsync(new Uri(nuff.Url), savePath,nuff);
                     mre.WaitOne();
                     wc.Dispose();
-                    wc = null;
                     nuf.CoverFiles.Remove(nuff);
                 }
                 mre.Set();

@@ -67,19 +67,16 @@ namespace LiveUpdate
         {
             LocalUpdateConfig luc = LocalUpdateConfig.GetInstance();
 
-            NeedUpdateFiles nuf;
             err = "";
 
             //先取的服务器的更新列表
             WebClient wc = new WebClient();
             XmlDocument xml = new XmlDocument();
-            XmlReader reader;
             try
             {
                 using (Stream stream = wc.OpenRead(luc.ServerUrl))
                 {
-                    reader = new XmlTextReader(stream) { XmlResolver = null };
-                    xml.Load(reader);
+                    xml.Load(new XmlTextReader(stream) { XmlResolver = null });
                 }
             }
             catch (Exception ex)
@@ -100,7 +97,7 @@ namespace LiveUpdate
             if (!suc.CompareFiles())
             {
                 //创建需要更新的文件列表
-                nuf = new NeedUpdateFiles();
+                NeedUpdateFiles nuf = new NeedUpdateFiles();
                 nuf.CreateXml(xml);
                 return true;
             }
